@@ -5,9 +5,9 @@ using MySql.Data.MySqlClient;
 using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
-using AWSTest.classes;
-using AWSTest.Model;
-using AWSTest.Model.ResponseModel;
+using classes;
+using Model;
+using Model.ResponseModel;
 
 public class PaymentService
 {

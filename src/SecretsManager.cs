@@ -4,12 +4,10 @@ using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using Amazon;
 using Amazon.Runtime;
-using Amazon.S3;
-using Amazon.S3.Model;
 using Amazon.SecretsManager;
 using Amazon.SecretsManager.Model;
 using Newtonsoft.Json;
-using AWSTest.classes;
+using classes;
 
 public static class SecretsManager
 {
