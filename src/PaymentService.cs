@@ -52,6 +52,7 @@ public class PaymentService
                     eNatisInfridgments.Add(new InfringementPayment()
                     {
                         InfringementID = Convert.ToInt32(rdr["InfringementID"]),                        
+                        TransactionId = Convert.ToInt32(rdr["TransactionID"]),
                         NoticeNumber = rdr["strInfringementNumber"].ToString(),
                         strStatus = rdr["strStatus"].ToString(),
                         PaymentAmount = Convert.ToDouble(rdr["strAmount"]),
