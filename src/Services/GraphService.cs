@@ -332,9 +332,9 @@ namespace Services
 					}
 					else
 					{
-						// Kept and rethrown from the catch block in place of whatever exception is
-						// caught there.
+						// Raised here and rethrown as it is from the catch block.
 						Ex = new Exception("Invalid dates entered");
+						throw Ex;
 					}
 				}
 
@@ -482,7 +482,7 @@ namespace Services
 						{
 							TransactionID = Convert.ToInt32(dataReader["TransactionID"]),
 							iVeri_TX_ID = dataReader["refPaymentProviderID"].ToString(),
-							Amount = Convert.ToInt32(dataReader["strAmount"]),
+							Amount = Convert.ToDouble(dataReader["strAmount"]),
 							Receipt_Number = dataReader["strRecieptNumber"].ToString(),
 							Status = dataReader["strStatus"].ToString(),
 							Date_Received = dataReader["dtPaid"].ToString(),
