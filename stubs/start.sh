@@ -40,8 +40,8 @@ mariadb -u root fines < "$ROOT/src/schema.sql"
 mariadb -u root fines < "$ROOT/example/data.sql"
 mariadb -u root fines_test < "$ROOT/src/schema.sql"
 
-pkill -f 'moto_server -H 127.0.0.1 -p 5055'
-pkill -f "$ROOT/stubs/payment_api.py"
+pkill -f 'moto_server -H 127.0.0.1 -p 5055' || true
+pkill -f 'payment_api.py 5056' || true
 sleep 0.5
 MOTO_ACCOUNT_ID=000000000000 nohup moto_server -H 127.0.0.1 -p 5055 >/dev/null 2>&1 &
 nohup python3 "$ROOT/stubs/payment_api.py" 5056 >/dev/null 2>&1 &
