@@ -81,7 +81,7 @@ public class PaymentService
         {
             ServerCertificateCustomValidationCallback = Helper.ServerCertificateCustomValidation,
         };
-        HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
+        using HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
         string jsonInfringement = "";
         StringContent content;
         string responseBody = "";
@@ -120,7 +120,7 @@ public class PaymentService
             else
             {
                 int currentSettlementtries = row.IntSettlementTries + 1;
-                ErrorResponse errorBody = JsonConvert.DeserializeObject<ErrorResponse>(responseBody);
+                ErrorResponse errorBody = ReadError(eNatisResponse, responseBody);
                 string formattedErrorMesssage = Helper.CleanInput(errorBody.message);
                 logger.WriteLog("Cronjob Payment To Source", $"StatusCode: {errorBody.statusCode}. Description: {formattedErrorMesssage}", $"Transaction: {row.TransactionId}", "LORVAFEN");
                 sourceResponse = $"StatusCode: {errorBody.statusCode}. Description: {formattedErrorMesssage}";
@@ -145,7 +145,7 @@ public class PaymentService
         {
             ServerCertificateCustomValidationCallback = Helper.ServerCertificateCustomValidation,
         };
-        HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
+        using HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
         string responseBody = "";
         MySqlCommand cmd = new MySqlCommand();
         cmd.Connection = con;
@@ -179,7 +179,7 @@ public class PaymentService
             }
             else
             {
-                ErrorResponse errorBody = JsonConvert.DeserializeObject<ErrorResponse>(responseBody);
+                ErrorResponse errorBody = ReadError(eNatisResponse, responseBody);
                 string formattedErrorMesssage = Helper.CleanInput(errorBody.message);
                 logger.WriteLog("Cronjob Payment To Source", $"StatusCode: {errorBody.statusCode}. Description: {formattedErrorMesssage}", $"Transaction: {row.TransactionId}", "LORVAFEN");
                 query = $"Update transaction SET strStatus = 'Source Failed Payment', dtLastEdit = NOW() WHERE TransactionID = '{row.TransactionId}'";
@@ -204,7 +204,7 @@ public class PaymentService
             ServerCertificateCustomValidationCallback = Helper.ServerCertificateCustomValidation,
 
         };
-        HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
+        using HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
         StringContent content;
         string responseBody = "";
         MySqlCommand cmd = new MySqlCommand();
@@ -249,7 +249,7 @@ public class PaymentService
             else
             {
                 int currentSettlementtries = row.IntSettlementTries + 1;
-                ErrorResponse errorBody = JsonConvert.DeserializeObject<ErrorResponse>(responseBody);
+                ErrorResponse errorBody = ReadError(iForceResponse, responseBody);
                 logger.WriteLog("Cronjob Payment To Source", $"StatusCode: {errorBody.statusCode}. Description: {errorBody.message}", $"Transaction: {row.TransactionId}", "LORVAFEN");
                 query = $"Update transaction SET strStatus = 'Source Failed Payment', dtLastEdit = NOW() WHERE TransactionID = '{row.TransactionId}'";
                 cmd.CommandText = query;
@@ -276,7 +276,7 @@ public class PaymentService
         {
             ServerCertificateCustomValidationCallback = Helper.ServerCertificateCustomValidation,
         };
-        HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
+        using HttpClient client = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Constants.IFORCE_ENATIS_API_BASE_URL) };
         StringContent content;
         string responseBody = "";
         MySqlCommand cmd = new MySqlCommand();
@@ -318,7 +318,7 @@ public class PaymentService
             }
             else
             {
-                ErrorResponse errorBody = JsonConvert.DeserializeObject<ErrorResponse>(responseBody);
+                ErrorResponse errorBody = ReadError(iForceResponse, responseBody);
                 logger.WriteLog("Cronjob Payment To Source", $"StatusCode: {errorBody.statusCode}. Description: {errorBody.message}", $"Transaction: {row.TransactionId}", "LORVAFEN");
                 sourceResponse = $"StatusCode: {errorBody.statusCode}. Description: {errorBody.message}";
                 query = $"UPDATE infringement set intSettlementTries  = 1, strStatus = 'Source Failed Payment', strSourceResponse = @sourceResponse WHERE InfringementID = {row.InfringementID}";
@@ -334,5 +334,23 @@ public class PaymentService
             cmd.ExecuteNonQuery();
         }
         return true;
+    }
+    /// <summary>
+    /// The source's error body; one that is empty or not JSON gives the HTTP status code, with the body as the message.
+    /// </summary>
+    private static ErrorResponse ReadError(HttpResponseMessage response, string body)
+    {
+        try
+        {
+            ErrorResponse error = JsonConvert.DeserializeObject<ErrorResponse>(body);
+            if (error != null)
+            {
+                return error;
+            }
+        }
+        catch (JsonException)
+        {
+        }
+        return new ErrorResponse() { statusCode = (int)response.StatusCode, message = body };
     }
 }

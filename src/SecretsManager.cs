@@ -20,7 +20,7 @@ public static class SecretsManager
         string secretName = "arn:aws:secretsmanager:eu-west-1:000000000000:secret:YOUR_DB_SECRET_NAME";
         string region = Constants.REGION;
         
-        IAmazonSecretsManager client = new AmazonSecretsManagerClient(RegionEndpoint.GetBySystemName(region));
+        using IAmazonSecretsManager client = new AmazonSecretsManagerClient(RegionEndpoint.GetBySystemName(region));
 
         GetSecretValueRequest request = new GetSecretValueRequest();
         request.SecretId = secretName;
@@ -77,7 +77,7 @@ public static class SecretsManager
         string secretName = "arn:aws:secretsmanager:eu-west-1:000000000000:secret:YOUR_SMTP_SECRET_NAME";
         string region = Constants.REGION;
 
-        IAmazonSecretsManager client = new AmazonSecretsManagerClient(RegionEndpoint.GetBySystemName(region));
+        using IAmazonSecretsManager client = new AmazonSecretsManagerClient(RegionEndpoint.GetBySystemName(region));
 
         GetSecretValueRequest request = new GetSecretValueRequest();
         request.SecretId = secretName;

@@ -88,6 +88,17 @@ public class GraphServiceTests : IDisposable
     }
 
     [Fact]
+    public void UnknownChartOrMissingDatesGiveNoRows()
+    {
+        Assert.Empty(GraphService.GetPieChart(con, "No such chart", From, To));
+        Assert.Empty(GraphService.GetTable(con, "No such chart", From, To));
+        Assert.Empty((List<object>)GraphService.BarGraphFamily(con, new Graph { GraphTitle = "No such chart" }, From, To));
+        Assert.Equal(0, GraphService.TotalCounter(con, "No such chart", From, To));
+        Assert.Empty(GraphService.GetPieChart(con, "No such chart"));
+        Assert.Equal(0, GraphService.TotalCounter(con, "No such chart"));
+    }
+
+    [Fact]
     public void NedBankTableListsTransactionsWithTheirInfringementCount()
     {
         var (transaction, _) = TestDb.AddPayment(con, "eNaTIS", "BANK/1", "JMPD", "150.50");

@@ -123,6 +123,41 @@ public class PaymentServiceTests : IDisposable
         await forwarding;
     }
 
+    [Fact]
+    public async Task RefusalWithoutJsonBodyIsStillCounted()
+    {
+        var (_, firstId) = TestDb.AddPayment(con, "iForce", "TEST/GATEWAY/1", "TEST", "10");
+        var (_, secondId) = TestDb.AddPayment(con, "eNaTIS", "TEST/GATEWAY/2", "TEST", "10");
+        var lists = Load(firstId, secondId);
+        string api = classes.Constants.IFORCE_ENATIS_API_BASE_URL;
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var gateway = new HttpListener();
+        gateway.Prefixes.Add($"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/");
+        port.Stop();
+        gateway.Start();
+        _ = Task.Run(async () => { while (true) { var call = await gateway.GetContextAsync(); call.Response.StatusCode = 502; call.Response.Close(); } });
+        Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", gateway.Prefixes.Single());
+        try
+        {
+            await service.ProcessIForcePayments(lists[0]);
+            await service.ProcessENatisPayments(lists[1]);
+            await service.ProcessIForcePayments(lists[0], new());
+            await service.ProcessENatisPayments(lists[1], new());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", api);
+            gateway.Close();
+        }
+
+        foreach (int id in new[] { firstId, secondId })
+        {
+            Assert.Equal(1, Infringement(id, "intSettlementTries"));
+            Assert.Equal("StatusCode: 502. Description: ", Infringement(id, "strSourceResponse"));
+        }
+    }
+
     /// <summary>Closes the first connection unanswered, then passes the second through to the API.</summary>
     private static async Task DropFirstThenForward(TcpListener listener, Uri api)
     {

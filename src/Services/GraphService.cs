@@ -124,7 +124,14 @@ namespace Services
 						Ex = new InvalidDataException("Invalid Dates supplied");
 					}
 				}
+				else
+				{
+					// Without both dates no query is set, so there are no rows.
+					return data;
+				}
 
+				// Still open when no graph row matched the title.
+				dataReader?.Close();
 				dataReader = cmd.ExecuteReader();
 				if (dataReader.HasRows)
 				{
@@ -215,6 +222,8 @@ namespace Services
 						cmd.ExecuteNonQuery();
 					}
 
+					// Still open when no graph row matched the title.
+					dataReader.Close();
 					dataReader = cmd.ExecuteReader();
 					if (dataReader.HasRows)
 					{
@@ -301,6 +310,8 @@ namespace Services
 							cmd.ExecuteNonQuery();
 						}
 
+						// Still open when no graph row matched the title.
+						dataReader.Close();
 						dataReader = cmd.ExecuteReader();
 
 						if (dataReader.HasRows)
@@ -410,7 +421,14 @@ namespace Services
 						ex = new Exception("Invalid dates entered");
 					}
 				}
+				else
+				{
+					// Without both dates no query is set, so there are no rows.
+					return intValue;
+				}
 
+				// Still open when no graph row matched the title.
+				dataReader?.Close();
 				dataReader = cmd.ExecuteReader();
 				var num = dataReader.FieldCount;
 				if (dataReader.HasRows)

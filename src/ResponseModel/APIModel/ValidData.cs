@@ -53,7 +53,7 @@ namespace ResponseModel.APIModel
         /// <summary>
         /// Accepts an all-digit value or the guest word in any letter case.
         /// </summary>
-        [RegularExpression(@"^([0-9]*$|(?i)(^GUEST*$))", ErrorMessage = "Id must be numeric or Guest")]
+        [RegularExpression(@"^([0-9]*$|(?i)(^GUEST$))", ErrorMessage = "Id must be numeric or Guest")]
         public String Id { get; set; }
 
         /// <summary>
