@@ -101,20 +101,10 @@ public class PaymentServiceTests : IDisposable
         var (lostTx, lostId) = TestDb.AddPayment(con, "eNaTIS", "TEST/LOST", "TEST", "100.00");
         var (paidTx, paidId) = TestDb.AddPayment(con, "eNaTIS", "TEST/ENATIS/2", "TEST", "100.00");
         var lists = Load(lostId, paidId);
-        string api = classes.Constants.IFORCE_ENATIS_API_BASE_URL;
-        var listener = new TcpListener(IPAddress.Loopback, 0);
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        var forwarding = DropFirstThenForward(listener, new Uri(api));
-        Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/");
-        try
-        {
-            await service.ProcessENatisPayments(lists[1]);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", api);
-            listener.Stop();
-        }
+        var forwarding = DropFirstThenForward(listener, new Uri(classes.Constants.IFORCE_ENATIS_API_BASE_URL));
+        await WithApi($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/", () => service.ProcessENatisPayments(lists[1]));
 
         Assert.Equal(1L, Logs(lostTx));
         Assert.Equal("PAID", Transaction(lostTx, "intPaid"));
@@ -129,32 +119,40 @@ public class PaymentServiceTests : IDisposable
         var (_, firstId) = TestDb.AddPayment(con, "iForce", "TEST/GATEWAY/1", "TEST", "10");
         var (_, secondId) = TestDb.AddPayment(con, "eNaTIS", "TEST/GATEWAY/2", "TEST", "10");
         var lists = Load(firstId, secondId);
-        string api = classes.Constants.IFORCE_ENATIS_API_BASE_URL;
         var port = new TcpListener(IPAddress.Loopback, 0);
         port.Start();
-        var gateway = new HttpListener();
+        using var gateway = new HttpListener();
         gateway.Prefixes.Add($"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/");
         port.Stop();
         gateway.Start();
         _ = Task.Run(async () => { while (true) { var call = await gateway.GetContextAsync(); call.Response.StatusCode = 502; call.Response.Close(); } });
-        Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", gateway.Prefixes.Single());
-        try
+        await WithApi(gateway.Prefixes.Single(), async () =>
         {
             await service.ProcessIForcePayments(lists[0]);
             await service.ProcessENatisPayments(lists[1]);
             await service.ProcessIForcePayments(lists[0], new());
             await service.ProcessENatisPayments(lists[1], new());
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", api);
-            gateway.Close();
-        }
+        });
 
         foreach (int id in new[] { firstId, secondId })
         {
             Assert.Equal(1, Infringement(id, "intSettlementTries"));
             Assert.Equal("StatusCode: 502. Description: ", Infringement(id, "strSourceResponse"));
+        }
+    }
+
+    /// <summary>Runs the payments with the API setting pointed at the URL, then puts it back.</summary>
+    private static async Task WithApi(string url, Func<Task> run)
+    {
+        string api = classes.Constants.IFORCE_ENATIS_API_BASE_URL;
+        Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", url);
+        try
+        {
+            await run();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("IFORCE_ENATIS_API_BASE_URL", api);
         }
     }
 
