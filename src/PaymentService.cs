@@ -241,9 +241,9 @@ public class PaymentService
                 query = $"Update transaction SET intPaid = 'SETTLED', strStatus = 'Source Approved Payment', dtLastEdit = NOW() WHERE TransactionID = '{row.TransactionId}'";
                 cmd.CommandText = query;
                 cmd.ExecuteNonQuery();
-                IForcePaymentResponse iForceResponse1 = JsonConvert.DeserializeObject<IForcePaymentResponse>(responseBody);
-                logger.WriteLog("Cronjob Payment To Source", "TransactionID: " + iForceResponse1.transactionId + ". ResultDescription: " + iForceResponse1.resultDescription, $"Transaction: {row.TransactionId}", "LORVAFEN");
-                sourceResponse = $"TransactionID: {iForceResponse1.transactionId}. ResultDescription: {iForceResponse1.resultDescription}";
+                IForcePaymentResponse iForcePaymentResponse = JsonConvert.DeserializeObject<IForcePaymentResponse>(responseBody);
+                logger.WriteLog("Cronjob Payment To Source", "TransactionID: " + iForcePaymentResponse.transactionId + ". ResultDescription: " + iForcePaymentResponse.resultDescription, $"Transaction: {row.TransactionId}", "LORVAFEN");
+                sourceResponse = $"TransactionID: {iForcePaymentResponse.transactionId}. ResultDescription: {iForcePaymentResponse.resultDescription}";
                 query = $"UPDATE infringement set strStatus = 'Source Approved Payment', strSourceResponse = @sourceResponse WHERE InfringementID = {row.InfringementID}";
             }
             else
@@ -311,9 +311,9 @@ public class PaymentService
                 query = $"Update transaction SET intPaid = 'SETTLED', strStatus = 'Source Approved Payment', dtLastEdit = NOW() WHERE TransactionID = '{row.TransactionId}'";
                 cmd.CommandText = query;
                 cmd.ExecuteNonQuery();
-                IForcePaymentResponse iForceResponse1 = JsonConvert.DeserializeObject<IForcePaymentResponse>(responseBody);
-                logger.WriteLog("Cronjob Payment To Source", "TransactionID: " + iForceResponse1.transactionId + ". ResultDescription: " + iForceResponse1.resultDescription, $"Transaction: {row.TransactionId}", "LORVAFEN");
-                sourceResponse = $"TransactionID: {iForceResponse1.transactionId}. ResultDescription: {iForceResponse1.resultDescription}";
+                IForcePaymentResponse iForcePaymentResponse = JsonConvert.DeserializeObject<IForcePaymentResponse>(responseBody);
+                logger.WriteLog("Cronjob Payment To Source", "TransactionID: " + iForcePaymentResponse.transactionId + ". ResultDescription: " + iForcePaymentResponse.resultDescription, $"Transaction: {row.TransactionId}", "LORVAFEN");
+                sourceResponse = $"TransactionID: {iForcePaymentResponse.transactionId}. ResultDescription: {iForcePaymentResponse.resultDescription}";
                 query = $"UPDATE infringement set strStatus = 'Source Approved Payment', strSourceResponse = @sourceResponse WHERE InfringementID = {row.InfringementID}";
             }
             else
